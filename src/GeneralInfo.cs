@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Vector.CommonUtilities;
 using Vector.SupportAssistant;
 
 namespace SupportHelper

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Collections.Generic;
 
-using DevComponents.DotNetBar;
 
 using Vector.SupportAssistant;
 

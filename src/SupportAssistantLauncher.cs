@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using Vector.CommonUtilities;
 using Vector.SupportAssistant;
 
 namespace SupportHelper

@@ -300,7 +300,7 @@ namespace SupportHelper
                     {
                         string password = UseDefaultPassword ? cDefaultPW : cCustomPW;
                         SendResult sendResult = MapiStarter.SendMail(windowHandle, fileName, password, supportEmail);
-                        if (sendResult == SendResult.UserCancel)
+                        if (sendResult == SendResult.CancelByUser)
                         {
                             result = true;
                         }

@@ -10,7 +10,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using DevComponents.DotNetBar;
 using SupportHelper.Resources;
 
 using Vector.SupportAssistant;
