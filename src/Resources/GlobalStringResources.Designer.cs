@@ -314,6 +314,15 @@ namespace SupportHelper.Resources {
         }
         
         /// <summary>
+        ///   Sucht eine lokalisierte Zeichenfolge, die .vsupportrep ähnelt.
+        /// </summary>
+        internal static string ReportFileExtension {
+            get {
+                return ResourceManager.GetString("ReportFileExtension", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Sucht eine lokalisierte Zeichenfolge, die Der Inhalt der Datei {0} ist ungültig und kann nicht ausgewertet werden. ähnelt.
         /// </summary>
         internal static string ReportFilesInfoInvalidVersion {
