@@ -57,6 +57,7 @@ namespace SupportHelper
 			// set initial password for zip compression
 			// will be overwritten by user data
 			Password = ZIPWrapper.DefaultPassword;
+			UseDefaultPassword = true;
 
             // determine report directory before loading the providers
             DirectoryAndFiles.SupportDirectory = DirectoryAndFiles.TryCreateNewSupportDir();
@@ -610,8 +611,8 @@ namespace SupportHelper
         /// </summary>
         private void CalculateUniquePathForReportTreeItems()
 		{
-            List<string>[] listOfPaths = new List<string>[(int)ReportFileCategory.CustomerFile];
-			for (int i = 0; i < (int)ReportFileCategory.CustomerFile; i++)
+            List<string>[] listOfPaths = new List<string>[(int)ReportFileCategory.InternalFile];
+			for (int i = 0; i < (int)ReportFileCategory.InternalFile; i++)
 			{
 				listOfPaths[i] = new List<string>();
 			}
