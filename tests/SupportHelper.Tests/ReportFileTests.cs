@@ -1,0 +1,185 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Vector.SupportAssistant;
+using Xunit;
+
+namespace SupportHelper.Tests
+{
+    public class ReportFileTests
+    {
+        /// <summary>
+        /// Unpacks a report with the program's own unzip, giving the password where it asks.
+        /// </summary>
+        private static string Unpack(string zipFile, string password)
+        {
+            string folder = TestSupport.NewFolder();
+            int codePage;
+            bool unpacked = false;
+            var dialogHandlers = password == ZIPWrapper.DefaultPassword ? new System.Action<Form>[0]
+                : new System.Action<Form>[] { dialog => { ((PasswordDialog)dialog).Password = password; dialog.DialogResult = DialogResult.OK; } };
+            TestSupport.WithDialogs(() => unpacked = ZIPWrapper.TryUnzipFile(zipFile, folder, out codePage), dialogHandlers);
+            Assert.True(unpacked);
+            return folder;
+        }
+
+        private static List<string> RelativeFiles(string folder)
+        {
+            return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+                .Select(f => f.Substring(folder.Length + 1).Replace('\\', '/')).ToList();
+        }
+
+        [Fact]
+        public void SavedReportHoldsEachCategoryInItsFolderAndOpensWithThePasswordChosen()
+        {
+            SupportController controller = TestSupport.CreateReport();
+            controller.AddCustomerFiles(new[] { TestSupport.NewFile("customer.txt", "customer data") });
+            controller.ContactData = "Jane Doe";
+            controller.ProblemDescription = "It stops";
+            string zipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
+
+            Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(zipFile));
+
+            Assert.True(ZipFile.CheckZipPassword(zipFile, ZIPWrapper.DefaultPassword));
+            string folder = Unpack(zipFile, ZIPWrapper.DefaultPassword);
+            List<string> names = RelativeFiles(folder);
+            Assert.Contains("CustomerInfo.txt", names);
+            Assert.Contains("GeneralInfo.ini", names);
+            Assert.Contains("ReportFilesInfo.xml", names);
+            Assert.Contains("ProductFiles/ProductLog.txt", names);
+            Assert.Contains("ProductFiles/product.cfg", names);
+            Assert.Contains("ProductFiles/1/product.cfg", names);
+            Assert.Contains("CustomerFiles/customer.txt", names);
+            string customerInfo = File.ReadAllText(Path.Combine(folder, "CustomerInfo.txt"));
+            Assert.Contains("The default password has been used.", customerInfo);
+            Assert.Contains("Jane Doe", customerInfo);
+            Assert.Contains("It stops", customerInfo);
+
+            controller.UseDefaultPassword = false;
+            controller.Password = "own secret";
+            string ownZipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
+            Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(ownZipFile));
+            Assert.False(ZipFile.CheckZipPassword(ownZipFile, ZIPWrapper.DefaultPassword));
+            string ownFolder = Unpack(ownZipFile, "own secret");
+            Assert.Contains("A user-defined password has been used.", File.ReadAllText(Path.Combine(ownFolder, "CustomerInfo.txt")));
+        }
+
+        [Fact]
+        public void CustomerFilesGetOneGroupAndAFileAddedTwiceStaysOnce()
+        {
+            SupportController controller = TestSupport.CreateReport();
+            string first = TestSupport.NewFile("first.txt", "1");
+            string second = TestSupport.NewFile("second.txt", "2");
+
+            Assert.Equal(2, controller.AddCustomerFiles(new[] { first }).Count);   // group and file
+            IList<ReportTreeItem> added = controller.AddCustomerFiles(new[] { first, second });
+
+            Assert.Equal(new[] { "second.txt" }, added.Select(i => i.Name));
+            Assert.Single(controller.ReportTreeItems, i => i.Category == ReportFileCategory.CustomerFile && i.ReportTreeItem is SupportGroupItem);
+            Assert.Equal(2, TestSupport.Files(controller, ReportFileCategory.CustomerFile).Count());
+        }
+
+        [Fact]
+        public void SaveToFolderAndSaveSelectedFilesCopyTheFilesWhereTheProgramSays()
+        {
+            SupportController controller = TestSupport.CreateReport();
+            string customerFile = TestSupport.NewFile("customer.txt", "customer data");
+            controller.AddCustomerFiles(new[] { customerFile });
+            string folder = TestSupport.NewFolder();
+
+            Assert.Equal(CopyResult.OK, controller.UpdateCustomerInfoAndSaveToFolder(ref folder));
+
+            List<string> saved = RelativeFiles(folder);
+            Assert.Contains("CustomerInfo.txt", saved);
+            Assert.Contains("ProductLog.txt", saved);
+            Assert.Contains("CustomerFiles/customer.txt", saved);
+            Assert.Equal(2, saved.Count(f => f.EndsWith("/product.cfg")));
+
+            string selectedFolder = TestSupport.NewFolder();
+            ReportFileItem productLog = (ReportFileItem)TestSupport.Files(controller, ReportFileCategory.ProductFile)
+                .First(i => i.ReportTreeItem.Name == "ProductLog.txt").ReportTreeItem;
+            controller.SelectedFiles.Add(productLog);
+            controller.SelectedFiles.Add(new ReportFileItem(new FileInfo(customerFile), true, true, true));
+            Assert.True(controller.UpdateCustomerInfoAndSaveSelectedFilesToFolder(selectedFolder, controller.SelectedFiles));
+            Assert.Equal(new[] { "ProductLog.txt", "customer.txt" }.OrderBy(f => f), RelativeFiles(selectedFolder).OrderBy(f => f));
+        }
+
+        [Fact]
+        public void SavedReportOpensAgainWithItsFilesMarksAndTextsAfterTheOwnPasswordIsGiven()
+        {
+            SupportController controller = TestSupport.CreateReport();
+            controller.AddCustomerFiles(new[] { TestSupport.NewFile("customer.txt", "customer data") });
+            TestSupport.Files(controller, ReportFileCategory.ProductFile).First(i => i.ReportTreeItem.Name == "trace.log").ReportTreeItem.Checked = false;
+            controller.ContactData = "Jane Doe\nMain Street 1";
+            controller.ProblemDescription = "It stops";
+            controller.UseDefaultPassword = false;
+            controller.Password = "own secret";
+            string zipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
+            Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(zipFile));
+            var savedFiles = controller.ReportTreeItems.Where(i => i.ReportTreeItem is ReportFileItem)
+                .Select(i => i.Category + " " + i.ReportTreeItem.Name + " " + i.ReportTreeItem.Checked).OrderBy(s => s).ToList();
+
+            SupportController opened = TestSupport.CreateReport();
+            bool cancelled = true;
+            TestSupport.WithDialogs(() => cancelled = opened.LoadReport(zipFile),
+                dialog => dialog.DialogResult = DialogResult.Cancel);
+            Assert.False(cancelled);
+
+            bool loaded = false;
+            var dialogs = new List<string>();
+            TestSupport.WithDialogs(() => loaded = opened.LoadReport(zipFile),
+                dialog => { dialogs.Add(dialog.GetType().Name); ((PasswordDialog)dialog).Password = "wrong"; dialog.DialogResult = DialogResult.OK; },
+                dialog => { dialogs.Add(dialog.GetType().Name); dialog.Close(); },
+                dialog => { dialogs.Add(dialog.GetType().Name); ((PasswordDialog)dialog).Password = "own secret"; dialog.DialogResult = DialogResult.OK; });
+
+            Assert.True(loaded);
+            Assert.Equal(new[] { "PasswordDialog", "MessageBoxForm", "PasswordDialog" }, dialogs);
+            Assert.Equal("Jane Doe\nMain Street 1", opened.ContactData);
+            Assert.Equal("It stops", opened.ProblemDescription);
+            Assert.Equal(savedFiles, opened.ReportTreeItems.Where(i => i.ReportTreeItem is ReportFileItem)
+                .Select(i => i.Category + " " + i.ReportTreeItem.Name + " " + i.ReportTreeItem.Checked).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void LegacyReportOpensThroughTheVersion11Provider()
+        {
+            TestSupport.CreateReport();
+            string legacyFolder = TestSupport.NewFolder();
+            File.WriteAllText(Path.Combine(legacyFolder, "VectorSupportInfo.ini"), "[System]\r\nStartInfo=1\r\nOS=Windows 7\r\n");
+            File.WriteAllText(Path.Combine(legacyFolder, "measurement.log"), "legacy log");
+            string legacyZip = Path.Combine(TestSupport.NewFolder(), "Legacy.vsupportrep");
+            using (var zip = new ZipFile())
+            {
+                zip.Password = ZIPWrapper.DefaultPassword;
+                zip.AddDirectory(legacyFolder);
+                zip.Save(legacyZip);
+            }
+
+            SupportController controller = TestSupport.CreateReport();
+            Assert.True(controller.LoadReport(legacyZip));
+
+            var productFiles = TestSupport.Files(controller, ReportFileCategory.ProductFile).Select(i => i.ReportTreeItem.Name).ToList();
+            Assert.Contains("measurement.log", productFiles);
+            Assert.Contains("VectorSupportInfo.ini", productFiles);
+            Assert.Contains(controller.ReportTreeItems, i => i.ReportTreeItem is SupportGroupItem && i.ReportTreeItem.Name == "Demo Product");
+            Assert.Equal("Windows 7", ReportGenerator.Instance.OperationSystem);
+        }
+
+        [Fact]
+        public void ReportOfANewerFormatVersionIsRefused()
+        {
+            string folder = TestSupport.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "GeneralInfo.ini"), "[System]\r\nSupportVersion=3\r\n");
+            bool loaded = true;
+            IList<CategorizedReportTreeItem> items;
+            string error;
+
+            TestSupport.WithDialogs(() => loaded = ReportGenerator.Instance.LoadReport(folder, out items, out error),
+                dialog => dialog.Close());
+
+            Assert.False(loaded);
+        }
+    }
+}
