@@ -158,8 +158,8 @@ namespace SupportHelper
             string path = "";
             try
             {
-                object valueName = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Mail", "", "none");
-                object regObject = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Mail\\" + valueName.ToString() + "\\shell\\open\\command", "", "none");
+                object valueName = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Mail", "", null);
+                object regObject = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Clients\\Mail\\" + valueName.ToString() + "\\shell\\open\\command", "", null);
                 string tmp = regObject as string;
                 
                 string[] strArray = tmp.Split('"');
