@@ -14,11 +14,11 @@ namespace StandIn.SupportProvider
     /// </summary>
     public abstract class StandInSupportProviderBase : IDisposable
     {
-        private readonly object mLock = new object();
+        protected readonly object mLock = new object();
+        protected readonly List<ReportFileItem> mProductFiles = new List<ReportFileItem>();
+        protected readonly List<ReportFileItem> mInternalFiles = new List<ReportFileItem>();
         private readonly Dictionary<string, Dictionary<string, string>> mSettings;
         private readonly string mFolder;
-        private readonly List<ReportFileItem> mProductFiles = new List<ReportFileItem>();
-        private readonly List<ReportFileItem> mInternalFiles = new List<ReportFileItem>();
 
         protected StandInSupportProviderBase()
         {
@@ -135,23 +135,6 @@ namespace StandIn.SupportProvider
             return true;
         }
 
-        /// <summary>
-        /// Offers the files of an unpacked report folder as product files.
-        /// </summary>
-        public bool OpenSupportReport(string supportDir, SupportReason reason, DateTime supportTime)
-        {
-            lock (mLock)
-            {
-                mProductFiles.Clear();
-                mInternalFiles.Clear();
-                foreach (string file in Directory.GetFiles(supportDir, "*", SearchOption.AllDirectories))
-                {
-                    mProductFiles.Add(new ReportFileItem(new FileInfo(file), true, true, false));
-                }
-            }
-            return true;
-        }
-
         public void Dispose()
         {
         }
@@ -216,5 +199,21 @@ namespace StandIn.SupportProvider
     /// </summary>
     public class StandInSupportProvider : StandInSupportProviderBase, ISupportProvider
     {
+        /// <summary>
+        /// Offers the files of an unpacked report folder as product files.
+        /// </summary>
+        public bool OpenSupportReport(string supportDir, SupportReason reason, DateTime supportTime)
+        {
+            lock (mLock)
+            {
+                mProductFiles.Clear();
+                mInternalFiles.Clear();
+                foreach (string file in Directory.GetFiles(supportDir, "*", SearchOption.AllDirectories))
+                {
+                    mProductFiles.Add(new ReportFileItem(new FileInfo(file), true, true, false));
+                }
+            }
+            return true;
+        }
     }
 }
