@@ -104,8 +104,8 @@ namespace StandIn.SupportProvider
 
         /// <summary>
         /// Writes the product log into the report folder and offers it with every file of the
-        /// configured product folder; the settings file is the internal item. A moment later one
-        /// more product file is written and announced through SupportTreeItemsAdded.
+        /// configured product folder; the settings file is the internal item. SupportTreeItemsAdded
+        /// announces one more product file, which is written a moment later.
         /// </summary>
         public bool CreateSupportReport(string supportDir, SupportReason reason, DateTime supportTime)
         {
@@ -128,10 +128,22 @@ namespace StandIn.SupportProvider
                 mInternalFiles.Add(new ReportFileItem(new FileInfo(Path.ChangeExtension(GetType().Assembly.Location, ".ini")), true, false, false));
             }
 
+            // The program reads the items again five seconds after SupportTreeItemsAdded, and silent
+            // mode waits only for an event raised while the report is being created: the event is
+            // raised at once from a thread of its own, and the late file follows within that time.
             int delay = int.Parse(Setting("Product", "LateFileDelay", "0"));
-            var lateFileThread = new Thread(() => AddLateFile(supportDir, delay));
-            lateFileThread.IsBackground = true;
-            lateFileThread.Start();
+            var raising = new ManualResetEvent(false);
+            StartThread(() =>
+            {
+                raising.Set();
+                EventHandler handler = SupportTreeItemsAdded;
+                if (handler != null)
+                {
+                    handler(this, EventArgs.Empty);
+                }
+            });
+            StartThread(() => AddLateFile(supportDir, delay));
+            raising.WaitOne();
             return true;
         }
 
@@ -143,16 +155,26 @@ namespace StandIn.SupportProvider
         {
             Thread.Sleep(delay);
             string lateFile = Path.Combine(supportDir, "ProductLateInfo.txt");
-            File.WriteAllText(lateFile, ProductInfo + Environment.NewLine + ProductDetails + Environment.NewLine);
+            try
+            {
+                File.WriteAllText(lateFile, ProductInfo + Environment.NewLine + ProductDetails + Environment.NewLine);
+            }
+            catch (IOException)
+            {
+                // the report folder is gone: the program has made a new report meanwhile
+                return;
+            }
             lock (mLock)
             {
                 mProductFiles.Add(new ReportFileItem(new FileInfo(lateFile), true, true, false));
             }
-            EventHandler handler = SupportTreeItemsAdded;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+        }
+
+        private static void StartThread(ThreadStart start)
+        {
+            var thread = new Thread(start);
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         private string Setting(string section, string key, string defaultValue)

@@ -55,6 +55,7 @@ namespace SupportHelper.Tests
         {
             var pending = new Queue<Action<Form>>(handlers);
             var handled = new HashSet<Form>();
+            var shown = new List<string>();
             using (var timer = new Timer { Interval = 200 })
             {
                 timer.Tick += (sender, e) =>
@@ -63,6 +64,7 @@ namespace SupportHelper.Tests
                     {
                         if (form.Visible && form.Modal && pending.Count > 0 && handled.Add(form))
                         {
+                            shown.Add(form.GetType().Name);
                             pending.Dequeue()(form);
                         }
                     }
@@ -70,7 +72,7 @@ namespace SupportHelper.Tests
                 timer.Start();
                 action();
             }
-            Assert.Empty(pending);
+            Assert.True(pending.Count == 0, "dialogs handled: " + string.Join(", ", shown));
         }
     }
 }

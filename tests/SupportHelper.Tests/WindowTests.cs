@@ -42,7 +42,7 @@ namespace SupportHelper.Tests
 
                 IList<CategorizedReportTreeItem> before = controller.ReportTreeItems;
                 Stopwatch watch = Stopwatch.StartNew();
-                while (controller.ReportTreeItems == before && watch.Elapsed < TimeSpan.FromSeconds(20))
+                while (!tree.Nodes[0].Nodes.Any(n => NameOf(tree, n) == "ProductLateInfo.txt") && watch.Elapsed < TimeSpan.FromSeconds(20))
                 {
                     Application.DoEvents();
                     Thread.Sleep(50);
