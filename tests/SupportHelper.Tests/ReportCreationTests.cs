@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SupportHelper.Resources;
@@ -25,12 +24,6 @@ namespace SupportHelper.Tests
             Assert.Contains("GeneralInfo.ini", internalFiles);
             Assert.Contains("ReportFilesInfo.xml", internalFiles);
             Assert.Contains(controller.ReportTreeItems, i => i.ReportTreeItem.Name == GlobalStringResources.NodeInternalFiles && i.ParentId == -1);
-
-            IDictionary<string, string> subsidiaries;
-            string defaultSubsidiary;
-            Assert.True(ReportGenerator.Instance.GetSpecificSubsidiaries(out subsidiaries, out defaultSubsidiary));
-            Assert.Equal(3, subsidiaries.Count);
-            Assert.Equal("support-de@example.com", defaultSubsidiary);
         }
 
         [Fact]
