@@ -282,7 +282,14 @@ namespace SupportHelper
       }
       try
       {
-        Process.Start(item.FileInfo.FullName);
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
+        {
+          Process.Start("xdg-open", "\"" + item.FileInfo.FullName + "\"");
+        }
+        else
+        {
+          Process.Start(item.FileInfo.FullName);
+        }
       }
       catch (Exception)
       {
