@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -53,6 +54,48 @@ namespace SupportHelper.Tests
                 Assert.False(controller.ReportTreeItems.Single(i => i.ReportTreeItem.Name == "trace.log").ReportTreeItem.Checked);
                 Assert.Contains(tree.Nodes[0].Nodes, n => NameOf(tree, n) == "ProductLateInfo.txt");
                 Assert.Equal(CheckState.Indeterminate, tree.Nodes[0].CheckState);
+            }
+        }
+
+        [Fact]
+        public void DoubleClickOnAFileRowHandsItsPathToXdgOpenAndAGroupRowNothing()
+        {
+            string bin = TestSupport.NewFolder(), opened = Path.Combine(bin, "opened"), path = Environment.GetEnvironmentVariable("PATH");
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(bin, "xdg-open") + "\"").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            SupportController controller = TestSupport.CreateReport();
+            var messages = new List<string>();
+            try
+            {
+                using (var form = new SupportForm(ref controller, TestSupport.ProviderPath, SupportReason.ManualStart, DateTime.Now, false))
+                using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    Assert.NotEqual(IntPtr.Zero, form.Handle);
+                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => { messages.Add(f.Text); f.Close(); });
+                    timer.Start();
+                    SupportHelperTreelist tree = form.Controls.OfType<SupportHelperTreelist>().Single();
+                    TreeListNode trace = tree.Nodes[0].Nodes.Single(n => NameOf(tree, n) == "trace.log");
+                    foreach (TreeListNode node in new[] { tree.Nodes[0], trace })
+                    {
+                        tree.FocusedNode = node;
+                        int y = Enumerable.Range(0, tree.Height).First(i => tree.CalcHitInfo(new Point(tree.Width / 2, i)).Node == node);
+                        typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 2, tree.Width / 2, y, 0) });
+                    }
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (!File.Exists(opened) && watch.Elapsed < TimeSpan.FromSeconds(10))
+                    {
+                        Thread.Sleep(50);
+                    }
+                    Thread.Sleep(200);
+                    Assert.Equal(new[] { ((SupportItemPresenter)tree.GetDataRecordByNode(trace)).FileInfo.FullName }, File.ReadAllLines(opened));
+                    Assert.Empty(messages);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
             }
         }
 
