@@ -60,7 +60,7 @@ namespace SupportHelper
 
         private static int StartMapiStarter(IntPtr windowHandle, string attachmentFile, string usedPW, string supportEmail)
         {
-            int iRetCode = 0;
+            int iRetCode = -1;
 
             try
             {
@@ -82,22 +82,24 @@ namespace SupportHelper
 
                 strMapiStarterPath = Path.Combine(strMapiStarterPath, newExeString);
 
-                Process proc = new Process();
-                proc.StartInfo.FileName = strMapiStarterPath;
-
-                if (File.Exists(proc.StartInfo.FileName))
+                using (Process proc = new Process())
                 {
-                    proc.StartInfo.Arguments = String.Format(
-                        "-w{0} -r\"{1}\" -f\"{2}\" -s\"{3}\" -b\"{4}\"",
-                        windowHandle.ToInt64().ToString(),
-                        EscapeArgument(strSupportMail), 
-                        EscapeArgument(attachmentFile),
-                        EscapeArgument(strSubject),
-                        EscapeArgument(strPassword));
+                    proc.StartInfo.FileName = strMapiStarterPath;
 
-                    proc.Start();
-                    proc.WaitForExit();
-                    iRetCode = proc.ExitCode;
+                    if (File.Exists(proc.StartInfo.FileName))
+                    {
+                        proc.StartInfo.Arguments = String.Format(
+                            "-w{0} -r\"{1}\" -f\"{2}\" -s\"{3}\" -b\"{4}\"",
+                            windowHandle.ToInt64().ToString(),
+                            EscapeArgument(strSupportMail), 
+                            EscapeArgument(attachmentFile),
+                            EscapeArgument(strSubject),
+                            EscapeArgument(strPassword));
+
+                        proc.Start();
+                        proc.WaitForExit();
+                        iRetCode = proc.ExitCode;
+                    }
                 }
             }
             catch (Exception)

@@ -54,6 +54,10 @@ namespace SupportHelper.Tests
                     .EntryPoint.Invoke(null, new object[] { new[] { "--register" } });
                 Assert.True(MapiStarter.IsEMailClientInstalled);
                 string report = TestSupport.NewFile(controller.ReportName, "report");
+                // this process runs from the test host's folder, where the helper is missing
+                Assert.False(File.Exists(Path.Combine(System.Windows.Forms.Application.StartupPath, "MapiStarter32.exe")));
+                Assert.Equal(SendResult.Error, MapiStarter.SendMail(IntPtr.Zero, report, "The default password has been used.", ""));
+                Assert.Empty(Directory.GetFiles(outbox));
                 var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SupportHelper.Tests.exe"),
                     "\"" + report + "\"") { UseShellExecute = false };
                 using (Process process = Process.Start(start))
