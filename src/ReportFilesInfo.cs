@@ -184,6 +184,10 @@ namespace SupportHelper
             if (xmlReader.IsStartElement("ReportFiles"))
             {
               allOk = ReadReportFiles(ref countryCode, ref items, xmlReader);
+              if (!allOk)
+              {
+                return false;
+              }
             }
             else
             {

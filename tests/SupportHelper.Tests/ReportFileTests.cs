@@ -180,6 +180,17 @@ namespace SupportHelper.Tests
                 dialog => dialog.Close());
 
             Assert.False(loaded);
+
+            // a report of the current format whose file list was written by a newer version
+            folder = TestSupport.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "GeneralInfo.ini"), "[System]\r\nSupportVersion=2\r\n");
+            File.WriteAllText(Path.Combine(folder, "ReportFilesInfo.xml"),
+                "<?xml version=\"1.0\"?>\r\n<ReportFiles supportVersion=\"2\" language=\"1\">\r\n  <Nodes />\r\n</ReportFiles>\r\n");
+            error = "";
+            var load = System.Threading.Tasks.Task.Run(() => loaded = ReportGenerator.Instance.LoadReport(folder, out items, out error));
+            Assert.True(load.Wait(20000), "loading hangs");
+            Assert.False(loaded);
+            Assert.Equal(Resources.GlobalStringResources.ReportFilesInfoInvalidVersion, error);
         }
     }
 }
