@@ -62,6 +62,7 @@ namespace SupportHelper
 
             if (null != provider)
             {
+                provider.SupportTreeItemsAdded -= new EventHandler(wrapper_SupportTreeItemsAdded);
                 provider.SupportTreeItemsAdded += new EventHandler(wrapper_SupportTreeItemsAdded);
             }
             return provider;
@@ -357,7 +358,7 @@ namespace SupportHelper
         /// <param name="items">list of report items (files which will be added to the report)</param>
         internal void WriteReportFilesInfo(IList<CategorizedReportTreeItem> items)
         {
-            mReportFilesInfo.Write(mSupportProviderWrapper.CountryCode, items);
+            mReportFilesInfo.Write(mCountryCodeOfReport, items);
         }
 
         /// <summary>
@@ -409,9 +410,11 @@ namespace SupportHelper
                     {
                         providerFileName = "";
                     }
+                    SupportProviderWrapper previousProvider = mSupportProviderWrapper;
                     SupportProviderWrapper loadedProvider = LoadSupportProvider(providerFileName, "Vector.SupportAssistant.ISupportProvider");
                     if (loadedProvider == null)
                     {
+                        mSupportProviderWrapper = previousProvider;
                         errmsg = String.Format(global::SupportHelper.Resources.GlobalStringResources.SupportProviderMissingAssembly,
                             generalInfo.SupportProviderAssembly);
                         return false;
@@ -432,7 +435,12 @@ namespace SupportHelper
                     }
                     else
                     {
-                        loadedProvider.Dispose();
+                        mSupportProviderWrapper = previousProvider;
+                        if (loadedProvider != previousProvider)
+                        {
+                            mISupportProviderToSupportProvider.Remove(providerFileName);
+                            loadedProvider.Dispose();
+                        }
                         errmsg = String.Format(global::SupportHelper.Resources.GlobalStringResources.SupportProviderReadError, generalInfo.SupportProviderAssembly);
                         result = false;
                     }
@@ -530,7 +538,7 @@ namespace SupportHelper
                         foreach (string customerFile in customerFiles)
                         {
                             item = new ReportFileItem(new FileInfo(customerFile), true, true, true);
-                            extItem = new ReportExtFileItem(item.FileInfo.FullName, item);
+                            extItem = new ReportExtFileItem(item.FileInfo.DirectoryName, item);
                             groupItem.SupportChildItem.Add(extItem);
                             items.Add(new CategorizedReportTreeItem(extItem, ReportFileCategory.CustomerFile, parentId));
                         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,8 +9,47 @@ using Xunit;
 
 namespace SupportHelper.Tests
 {
+    /// <summary>
+    /// A product's provider that cannot open any report.
+    /// </summary>
+    public class RefusingProvider : ISupportProvider, ISupportProvider2
+    {
+        public int CountryCode { get { return 1; } }
+        public string ProductInfo { get { return "-"; } }
+        public string ProductDetails { get { return "-"; } }
+        public string ProductShortName { get { return "Refusing"; } }
+        public IList<ReportTreeItem> SupportTreeItems { get; } = new List<ReportTreeItem>();
+        public IList<ReportTreeItem> InternalSupportTreeItems { get; } = new List<ReportTreeItem>();
+        public event EventHandler SupportTreeItemsAdded { add { } remove { } }
+        public bool GetSpecificSubsidiaries(ref IDictionary<string, string> subsidiaries, ref string defaultSubsidiary) { return false; }
+        public bool PreShowSupportForm(string[] args, SupportReason reason, DateTime supportTime) { return true; }
+        public bool CreateSupportReport(string supportDir, SupportReason reason, DateTime supportTime) { return true; }
+        private bool mDisposed;
+        public bool OpenSupportReport(string supportDir, SupportReason reason, DateTime supportTime)
+        {
+            if (mDisposed)
+            {
+                throw new ObjectDisposedException(nameof(RefusingProvider));
+            }
+            return false;
+        }
+        public void Dispose() { mDisposed = true; }
+    }
+
     public class ReportFileTests
     {
+        private static string ZipLegacyReport(string folder)
+        {
+            string legacyZip = Path.Combine(TestSupport.NewFolder(), "Legacy.vsupportrep");
+            using (var zip = new ZipFile())
+            {
+                zip.Password = ZIPWrapper.DefaultPassword;
+                zip.AddDirectory(folder);
+                zip.Save(legacyZip);
+            }
+            return legacyZip;
+        }
+
         /// <summary>
         /// Unpacks a report with the program's own unzip, giving the password where it asks.
         /// </summary>
@@ -149,13 +189,9 @@ namespace SupportHelper.Tests
             string legacyFolder = TestSupport.NewFolder();
             File.WriteAllText(Path.Combine(legacyFolder, "VectorSupportInfo.ini"), "[System]\r\nStartInfo=1\r\nOS=Windows 7\r\n");
             File.WriteAllText(Path.Combine(legacyFolder, "measurement.log"), "legacy log");
-            string legacyZip = Path.Combine(TestSupport.NewFolder(), "Legacy.vsupportrep");
-            using (var zip = new ZipFile())
-            {
-                zip.Password = ZIPWrapper.DefaultPassword;
-                zip.AddDirectory(legacyFolder);
-                zip.Save(legacyZip);
-            }
+            Directory.CreateDirectory(Path.Combine(legacyFolder, "CustomerFiles"));
+            File.WriteAllText(Path.Combine(legacyFolder, "CustomerFiles", "notes.txt"), "customer notes");
+            string legacyZip = ZipLegacyReport(legacyFolder);
 
             SupportController controller = TestSupport.CreateReport();
             Assert.True(controller.LoadReport(legacyZip));
@@ -165,6 +201,45 @@ namespace SupportHelper.Tests
             Assert.Contains("VectorSupportInfo.ini", productFiles);
             Assert.Contains(controller.ReportTreeItems, i => i.ReportTreeItem is SupportGroupItem && i.ReportTreeItem.Name == "Demo Product");
             Assert.Equal("Windows 7", ReportGenerator.Instance.OperationSystem);
+            var notes = (ReportExtFileItem)TestSupport.Files(controller, ReportFileCategory.CustomerFile).Single().ReportTreeItem;
+            Assert.Equal(notes.FileInfo.DirectoryName, notes.OriginalPath);
+        }
+
+        [Fact]
+        public void LegacyReportWhoseProviderIsMissingOrRefusesItLeavesTheCurrentReportWithItsProvider()
+        {
+            // the program finds a legacy report's provider where it has loaded that file before;
+            // the refusing one is tried twice
+            string refusing = typeof(RefusingProvider).Assembly.Location;
+            ReportGenerator.Instance.LoadSupportProvider(refusing, "Vector.SupportAssistant.ISupportProvider2");
+            SupportController controller = TestSupport.CreateReport();
+
+            foreach (string provider in new[] { "Missing.SupportProvider.dll", Path.GetFileName(refusing), Path.GetFileName(refusing) })
+            {
+                string legacyFolder = TestSupport.NewFolder();
+                File.WriteAllText(Path.Combine(legacyFolder, "GeneralInfo.ini"), "[System]\r\nSupportVersion=1\r\n[SupportProvider]\r\nAssembly=" + provider + "\r\n");
+                Assert.False(controller.LoadReport(ZipLegacyReport(legacyFolder)));
+
+                controller.UpdateReport(null);
+                Assert.Contains(TestSupport.Files(controller, ReportFileCategory.ProductFile), i => i.ReportTreeItem.Name == "trace.log");
+            }
+        }
+
+        [Fact]
+        public void ReportSavedAgainKeepsTheCountryItWasMadeFor()
+        {
+            SupportController made = TestSupport.CreateReport(forcedCountryCode: 81);
+            string zipFile = Path.Combine(TestSupport.NewFolder(), made.ReportName);
+            Assert.True(made.UpdateCustomerInfoAndCreateZipFile(zipFile));
+
+            SupportController opened = TestSupport.CreateReport();
+            Assert.True(opened.LoadReport(zipFile));
+            Assert.Equal(81, ReportGenerator.Instance.CountryCodeOfReport);
+            string savedAgain = Path.Combine(TestSupport.NewFolder(), made.ReportName);
+            Assert.True(opened.UpdateCustomerInfoAndCreateZipFile(savedAgain));
+
+            Assert.True(TestSupport.CreateReport().LoadReport(savedAgain));
+            Assert.Equal(81, ReportGenerator.Instance.CountryCodeOfReport);
         }
 
         [Fact]
