@@ -119,6 +119,7 @@ namespace SupportHelper
       }
       catch (Exception)
       {
+        result = string.Empty;
       }
       return result;
     }

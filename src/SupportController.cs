@@ -106,7 +106,7 @@ namespace SupportHelper
         {
             get
             {
-                return (mReportTreeItems.Count > 0);
+                return (mReportTreeItems != null && mReportTreeItems.Count > 0);
             }
         }
 
@@ -463,7 +463,7 @@ namespace SupportHelper
 						{
 							string shortFolderName = folderName.Replace(".", "");
 							shortFolderName = shortFolderName.Replace("_", "");
-							temp = Path.Combine(temp, shortFolderName);
+							temp = Path.Combine(Path.GetDirectoryName(temp), shortFolderName);
 							if (Directory.Exists(temp))
 							{
 								temp = Util.GetUniqueDirectoryName(temp);
