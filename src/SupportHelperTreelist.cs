@@ -587,7 +587,7 @@ namespace SupportHelper
 
         foreach (TreeListNode childNode in node.Nodes)
         {
-          var itemPresenter = GetDataRecordByNode(node) as SupportItemPresenter;
+          var itemPresenter = GetDataRecordByNode(childNode) as SupportItemPresenter;
           if (itemPresenter.CanCheck)
           {
             var state = GetSetCheckState(childNode);

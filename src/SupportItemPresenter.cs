@@ -65,7 +65,7 @@ namespace SupportHelper
                 {
                     SupportGroupItem item = supportItem as SupportGroupItem;
                     if (item != null)
-                        equal = item.Name.Equals(this.Name);
+                        equal = item.Name.Equals(ReportTreeItem.Name);
                 }
             }
 

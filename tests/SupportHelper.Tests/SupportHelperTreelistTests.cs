@@ -45,9 +45,8 @@ namespace SupportHelper.Tests
                 tree.RefreshParentCanCheck();
                 tree.RefreshParentCheckedState();
                 TreeListNode a = groupNode.Nodes[0], b = groupNode.Nodes[1], fixedNode = groupNode.Nodes[2];
-                Assert.Equal(CheckState.Indeterminate, groupNode.CheckState);
+                Assert.Equal(CheckState.Checked, groupNode.CheckState);   // the file that cannot be checked does not count
 
-                tree.PressSpace(groupNode);   // indeterminate -> checked
                 tree.PressSpace(groupNode);   // checked -> unchecked, down to the checkable children
                 Assert.False(a.Checked);
                 Assert.False(b.Checked);
@@ -64,6 +63,36 @@ namespace SupportHelper.Tests
                 tree.IsTestBenchMode = true;
                 tree.PressSpace(b);
                 Assert.False(b.Checked);
+            }
+        }
+
+        [Fact]
+        public void GroupsInsideAGroupThatCannotBeCheckedGetTheirStateFromTheirFiles()
+        {
+            var inner = new SupportGroupItem("Logs", "Logs", true, true);
+            inner.SupportChildItem.Add(File("on.txt", true));
+            inner.SupportChildItem.Add(new ReportFileItem(new FileInfo(TestSupport.NewFile("off.txt", "off")), false, true, false));
+            var outer = new SupportGroupItem("Internal", "Internal", true, false);
+            outer.SupportChildItem.Add(inner);
+            using (var tree = new UserTreelist())
+            {
+                TreeListNode outerNode = tree.AddSupportItem(outer, ReportFileCategory.InternalFile, false);
+                tree.RefreshParentCanCheck();
+                tree.RefreshParentCheckedState();
+                Assert.Equal(CheckState.Indeterminate, outerNode.Nodes[0].CheckState);
+            }
+        }
+
+        [Fact]
+        public void AGroupShownInTheDefaultLanguageIsFoundAgainWhenItIsAddedOnceMore()
+        {
+            using (var tree = new UserTreelist())
+            {
+                tree.AddSupportItem(new SupportGroupItem("Produkt", "Product", true, true), ReportFileCategory.ProductFile, true);
+                TreeListNode node = tree.AddSupportItem(new SupportGroupItem("Produkt", "Product", true, true), ReportFileCategory.ProductFile, true);
+
+                Assert.Single(tree.Nodes);
+                Assert.Equal("Product", ((SupportItemPresenter)tree.GetDataRecordByNode(node)).Name);
             }
         }
 
