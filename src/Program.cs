@@ -16,8 +16,11 @@ namespace SupportHelper
                 SupportAssistantLauncher supportAssistantLauncher = new SupportAssistantLauncher(args);
                 supportAssistantLauncher.Execute();
             } 
-            catch (Exception)
-            {}
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex);
+                Environment.ExitCode = 1;
+            }
         }
     }
 }

@@ -36,6 +36,21 @@ namespace SupportHelper.Tests
         }
 
         [Fact]
+        public void ProgramThatCannotOpenItsWindowEndsWithAnErrorCodeAndTellsWhy()
+        {
+            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SupportHelper.exe"),
+                "-p:Vector.CANalyzer.SupportProvider.dll") { UseShellExecute = false, RedirectStandardError = true };
+            start.EnvironmentVariables.Remove("DISPLAY");
+            using (Process process = Process.Start(start))
+            {
+                string error = process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.NotEqual(0, process.ExitCode);
+                Assert.Contains("DISPLAY", error);
+            }
+        }
+
+        [Fact]
         public void SendingNeedsAMailClientAndHandsTheReportToTheRegisteredOne()
         {
             string outbox = TestSupport.NewFolder();
