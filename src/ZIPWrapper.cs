@@ -301,13 +301,15 @@ namespace SupportHelper
 
         private static bool AskUserForPassword(ref string password)
         {
-            PasswordDialog dlg = new PasswordDialog();
-            dlg.Password = password;
-
-            if (dlg.ShowDialog() == DialogResult.OK)
+            using (PasswordDialog dlg = new PasswordDialog())
             {
-                password = dlg.Password;
-                return true;
+                dlg.Password = password;
+
+                if (dlg.ShowDialog() == DialogResult.OK)
+                {
+                    password = dlg.Password;
+                    return true;
+                }
             }
 
             return false;
