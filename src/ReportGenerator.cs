@@ -393,9 +393,13 @@ namespace SupportHelper
                         }
                         else
                         {
-                            errmsg = global::SupportHelper.Resources.GlobalStringResources.ReportFilesInfoInvalidVersion;
+                            errmsg = String.Format(global::SupportHelper.Resources.GlobalStringResources.ReportFilesInfoInvalidVersion, ReportFilesInfo.FileName);
                             result = false;
                         }
+                    }
+                    else
+                    {
+                        errmsg = String.Format(global::SupportHelper.Resources.GlobalStringResources.ReportFilesInfoInvalidVersion, ReportFilesInfo.FileName);
                     }
                 }
                 else

@@ -265,7 +265,7 @@ namespace SupportHelper.Tests
             var load = System.Threading.Tasks.Task.Run(() => loaded = ReportGenerator.Instance.LoadReport(folder, out items, out error));
             Assert.True(load.Wait(20000), "loading hangs");
             Assert.False(loaded);
-            Assert.Equal(Resources.GlobalStringResources.ReportFilesInfoInvalidVersion, error);
+            Assert.Equal(string.Format(Resources.GlobalStringResources.ReportFilesInfoInvalidVersion, "ReportFilesInfo.xml"), error);
         }
     }
 }
