@@ -14,6 +14,7 @@ namespace SupportHelper.Tests
     /// </summary>
     public class RefusingProvider : ISupportProvider, ISupportProvider2
     {
+        private bool mDisposed;
         public int CountryCode { get { return 1; } }
         public string ProductInfo { get { return "-"; } }
         public string ProductDetails { get { return "-"; } }
@@ -24,7 +25,6 @@ namespace SupportHelper.Tests
         public bool GetSpecificSubsidiaries(ref IDictionary<string, string> subsidiaries, ref string defaultSubsidiary) { return false; }
         public bool PreShowSupportForm(string[] args, SupportReason reason, DateTime supportTime) { return true; }
         public bool CreateSupportReport(string supportDir, SupportReason reason, DateTime supportTime) { return true; }
-        private bool mDisposed;
         public bool OpenSupportReport(string supportDir, SupportReason reason, DateTime supportTime)
         {
             if (mDisposed)
