@@ -50,6 +50,7 @@ namespace SupportHelper.Tests
 
         /// <summary>
         /// Runs the action; each modal window it opens is handed to the next handler, which closes it.
+        /// A window that no handler takes is closed, so that the test fails rather than waits.
         /// </summary>
         internal static void WithDialogs(Action action, params Action<Form>[] handlers)
         {
@@ -62,17 +63,24 @@ namespace SupportHelper.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (form.Visible && form.Modal && pending.Count > 0 && handled.Add(form))
+                        if (form.Visible && form.Modal && handled.Add(form))
                         {
                             shown.Add(form.GetType().Name);
-                            pending.Dequeue()(form);
+                            try
+                            {
+                                pending.Dequeue()(form);
+                            }
+                            catch (Exception)
+                            {
+                                form.Close();
+                            }
                         }
                     }
                 };
                 timer.Start();
                 action();
             }
-            Assert.True(pending.Count == 0, "dialogs handled: " + string.Join(", ", shown));
+            Assert.True(pending.Count == 0 && shown.Count == handlers.Length, "dialogs handled: " + string.Join(", ", shown));
         }
     }
 }

@@ -43,7 +43,9 @@ namespace SupportHelper.Tests
 
                 IList<CategorizedReportTreeItem> before = controller.ReportTreeItems;
                 Stopwatch watch = Stopwatch.StartNew();
-                while (!tree.Nodes[0].Nodes.Any(n => NameOf(tree, n) == "ProductLateInfo.txt") && watch.Elapsed < TimeSpan.FromSeconds(20))
+                // an earlier report's announcement may refresh the window first: wait for a refresh with the late file
+                while (!(controller.ReportTreeItems != before && tree.Nodes[0].Nodes.Any(n => NameOf(tree, n) == "ProductLateInfo.txt"))
+                    && watch.Elapsed < TimeSpan.FromSeconds(20))
                 {
                     Application.DoEvents();
                     Thread.Sleep(50);
