@@ -72,6 +72,7 @@ namespace SupportHelper.Tests
                             }
                             catch (Exception)
                             {
+                                shown.Add("(not handled)");
                                 form.Close();
                             }
                         }
@@ -80,7 +81,8 @@ namespace SupportHelper.Tests
                 timer.Start();
                 action();
             }
-            Assert.True(pending.Count == 0 && shown.Count == handlers.Length, "dialogs handled: " + string.Join(", ", shown));
+            Assert.True(pending.Count == 0 && shown.Count == handlers.Length && !shown.Contains("(not handled)"),
+                "dialogs handled: " + string.Join(", ", shown));
         }
     }
 }
