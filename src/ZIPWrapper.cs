@@ -175,7 +175,7 @@ namespace SupportHelper
                 string password = cDefaultPW;
                 bool firstTry = true;
 
-                while (!Ionic.Zip.ZipFile.CheckZipPassword(zipfile, password))
+                while (!CheckZipPassword(zipfile, password))
                 {
                     if (!firstTry)
                     {
@@ -294,6 +294,23 @@ namespace SupportHelper
                 return fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        // a wrong password passes the archive's one-byte check now and then and fails only when the entry is read
+        internal static bool CheckZipPassword(string zipfile, string password)
+        {
+            try
+            {
+                return Ionic.Zip.ZipFile.CheckZipPassword(zipfile, password);
+            }
+            catch (Ionic.Zlib.ZlibException)
+            {
+                return false;
+            }
+            catch (Ionic.Zip.BadCrcException)
             {
                 return false;
             }

@@ -101,7 +101,7 @@ namespace SupportHelper.Tests
             controller.Password = "own secret";
             string ownZipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
             Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(ownZipFile));
-            Assert.False(ZipFile.CheckZipPassword(ownZipFile, ZIPWrapper.DefaultPassword));
+            Assert.False(ZIPWrapper.CheckZipPassword(ownZipFile, ZIPWrapper.DefaultPassword));
             string ownFolder = Unpack(ownZipFile, "own secret");
             Assert.Contains("A user-defined password has been used.", File.ReadAllText(Path.Combine(ownFolder, "CustomerInfo.txt")));
         }
@@ -180,6 +180,27 @@ namespace SupportHelper.Tests
             Assert.Equal("It stops", opened.ProblemDescription);
             Assert.Equal(savedFiles, opened.ReportTreeItems.Where(i => i.ReportTreeItem is ReportFileItem)
                 .Select(i => i.Category + " " + i.ReportTreeItem.Name + " " + i.ReportTreeItem.Checked).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void AWrongPasswordThatPassesTheArchivesFirstCheckIsAskedForAgain()
+        {
+            SupportController controller = TestSupport.CreateReport();
+            controller.UseDefaultPassword = false;
+            controller.Password = "own secret";
+            string zipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
+            Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(zipFile));
+            string wrong = Enumerable.Range(0, 100000).Select(i => "wrong" + i).First(p =>
+            {
+                try { ZipFile.CheckZipPassword(zipFile, p); return false; } catch (Ionic.Zlib.ZlibException) { return true; } catch (BadCrcException) { return true; }
+            });
+
+            bool loaded = false;
+            TestSupport.WithDialogs(() => loaded = TestSupport.CreateReport().LoadReport(zipFile),
+                dialog => { ((PasswordDialog)dialog).Password = wrong; dialog.DialogResult = DialogResult.OK; },
+                dialog => dialog.Close(),
+                dialog => { ((PasswordDialog)dialog).Password = "own secret"; dialog.DialogResult = DialogResult.OK; });
+            Assert.True(loaded);
         }
 
         [Fact]
