@@ -190,9 +190,22 @@ namespace SupportHelper.Tests
             controller.Password = "own secret";
             string zipFile = Path.Combine(TestSupport.NewFolder(), controller.ReportName);
             Assert.True(controller.UpdateCustomerInfoAndCreateZipFile(zipFile));
+            // a wrong password that the library's own check cannot answer
             string wrong = Enumerable.Range(0, 100000).Select(i => "wrong" + i).First(p =>
             {
-                try { ZipFile.CheckZipPassword(zipFile, p); return false; } catch (Ionic.Zlib.ZlibException) { return true; } catch (BadCrcException) { return true; }
+                try
+                {
+                    ZipFile.CheckZipPassword(zipFile, p);
+                    return false;
+                }
+                catch (Ionic.Zlib.ZlibException)
+                {
+                    return true;
+                }
+                catch (BadCrcException)
+                {
+                    return true;
+                }
             });
 
             bool loaded = false;
