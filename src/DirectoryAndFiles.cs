@@ -167,11 +167,11 @@ namespace SupportHelper
       }
     }
 
-    static string mSupportAsssitantIni = string.Empty;
+    static string mSupportAssistantIni = string.Empty;
     internal static string SupportAssistantIni
     {
-      get { return mSupportAsssitantIni; }
-      set { mSupportAsssitantIni = value; }
+      get { return mSupportAssistantIni; }
+      set { mSupportAssistantIni = value; }
     }
     #endregion - directory functions
   }

@@ -27,7 +27,7 @@ namespace SupportHelper
         private const string cKeyAssembly               = "Assembly";
         private const string cKeyProductShortName       = "ProductShortName";
         private const string cKeyProductInfo            = "ProductInfo";
-        private const string cKeyProductDetials         = "ProductDetails";
+        private const string cKeyProductDetails         = "ProductDetails";
         
         private string mGeneralInfoFileName;
 
@@ -168,8 +168,8 @@ namespace SupportHelper
         }
         internal string ProductDetails
         {
-            get { return IniFileHelper.GetIniString(cSectSystem, cKeyProductDetials, "-", mGeneralInfoFileName); }
-            set { IniFileHelper.WriteIniString(cSectSystem, cKeyProductDetials, value, mGeneralInfoFileName); }
+            get { return IniFileHelper.GetIniString(cSectSystem, cKeyProductDetails, "-", mGeneralInfoFileName); }
+            set { IniFileHelper.WriteIniString(cSectSystem, cKeyProductDetails, value, mGeneralInfoFileName); }
         }
         #endregion
 

@@ -30,15 +30,15 @@ namespace SupportHelper
         {
             get
             {
-                int provideCountryCode = 1;
+                int providerCountryCode = 1;
                 try
                 {
-                    provideCountryCode = mSupportProvider.CountryCode;
+                    providerCountryCode = mSupportProvider.CountryCode;
                 }
                 catch (Exception)
                 { }
 
-                return provideCountryCode;
+                return providerCountryCode;
             }
         }
 
@@ -60,13 +60,13 @@ namespace SupportHelper
         {
             get 
             {
-                string productdetails = "-";
+                string productDetails = "-";
                 try
-                { productdetails = mSupportProvider.ProductDetails; }
+                { productDetails = mSupportProvider.ProductDetails; }
                 catch (Exception)
                 { }
 
-                return productdetails; 
+                return productDetails; 
             }
         }
 
