@@ -83,10 +83,10 @@ namespace SupportHelper
       ReportFilesInfo result = null;
       try
       {
-        string test = Path.Combine(supportDir, cReportFilesInfoFileName);
-        if (File.Exists(test))
+        string filePath = Path.Combine(supportDir, cReportFilesInfoFileName);
+        if (File.Exists(filePath))
         {
-          result = new ReportFilesInfo(test);
+          result = new ReportFilesInfo(filePath);
         }
         else
         {
@@ -471,8 +471,8 @@ namespace SupportHelper
         return false;
       }
 
-      string text = reader.GetAttribute("originalPath");
-      if (text == null)
+      string originalPath = reader.GetAttribute("originalPath");
+      if (originalPath == null)
       {
         return false;
       }
@@ -542,7 +542,7 @@ namespace SupportHelper
       FileInfo fileInfo = new FileInfo(dir);
       ReportFileItem reportFileItem = new ReportFileItem(fileInfo, check, canCheck, considerPathInZip);
 
-      ReportExtFileItem reportTreeItem = new ReportExtFileItem(text, reportFileItem);
+      ReportExtFileItem reportTreeItem = new ReportExtFileItem(originalPath, reportFileItem);
 
       SupportGroupItem parent;
       if (parentId >= 0 && parentId < items.Count)

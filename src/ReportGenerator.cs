@@ -568,10 +568,10 @@ namespace SupportHelper
                             extItem = treeItem.ReportTreeItem as ReportExtFileItem;
                             if (extItem != null && treeItem.ParentId > -1)
                             {
-                                SupportGroupItem treeItemItem = items[treeItem.ParentId].ReportTreeItem as SupportGroupItem;
-                                if (treeItemItem != null)
+                                SupportGroupItem parentGroupItem = items[treeItem.ParentId].ReportTreeItem as SupportGroupItem;
+                                if (parentGroupItem != null)
                                 {
-                                    treeItemItem.SupportChildItem.Add(extItem);
+                                    parentGroupItem.SupportChildItem.Add(extItem);
                                 }
                             }
 
@@ -618,7 +618,7 @@ namespace SupportHelper
         {
             ReportTreeItem actReportTreeItem = item;
             ReportFileItem reportFileItem = item as ReportFileItem;
-            bool fileExtentionFound = false;
+            bool fileAlreadyListed = false;
             try
             {
                 if (reportFileItem != null)
@@ -634,17 +634,17 @@ namespace SupportHelper
                                 compareItem.FileInfo != null && reportFileItem.FileInfo != null &&
                                 compareItem.FileInfo.FullName == reportFileItem.FileInfo.FullName)
                             {
-                                fileExtentionFound = true;
+                                fileAlreadyListed = true;
                                 break;
                             }
                         }
                     }
-                    if (!fileExtentionFound)
+                    if (!fileAlreadyListed)
                     {
                         actReportTreeItem = new ReportExtFileItem(Path.GetDirectoryName(reportFileItem.FileInfo.FullName), reportFileItem);
                     }
                 }
-                if (!fileExtentionFound)
+                if (!fileAlreadyListed)
                 {
                     CategorizedReportTreeItem currentItem = new CategorizedReportTreeItem(actReportTreeItem, category, parentId);
                     items.Add(currentItem);
@@ -652,9 +652,9 @@ namespace SupportHelper
                     if (groupItem != null)
                     {
                         parentId = items.Count - 1;
-                        foreach (ReportTreeItem item2 in groupItem.SupportChildItem)
+                        foreach (ReportTreeItem childItem in groupItem.SupportChildItem)
                         {
-                            AddCategorizedReportTreeItem(items, item2, category, parentId);
+                            AddCategorizedReportTreeItem(items, childItem, category, parentId);
                         }
                     }
                 }

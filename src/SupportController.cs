@@ -628,8 +628,8 @@ namespace SupportHelper
 					extItem = item.ReportTreeItem as ReportExtFileItem;
                     if (extItem != null)
                     { 
-						int ignoreFirstCharacters = (int)item.Category - 1;
-						extItem.UniquePath = Util.GetUniquePathForFileName(item.ReportTreeItem.Name, ref listOfPaths[ignoreFirstCharacters]);
+						int categoryIndex = (int)item.Category - 1;
+						extItem.UniquePath = Util.GetUniquePathForFileName(item.ReportTreeItem.Name, ref listOfPaths[categoryIndex]);
                     }
 				}
 			}
