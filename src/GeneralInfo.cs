@@ -181,7 +181,7 @@ namespace SupportHelper
             try
             {
                 // try to load old format from Version 3.1.3
-                string oldVersionFilename = Path.Combine(supportDir, cSupportInfoName); ;
+                string oldVersionFilename = Path.Combine(supportDir, cSupportInfoName);
 
                 if (File.Exists(oldVersionFilename))
                 {
@@ -205,7 +205,7 @@ namespace SupportHelper
                 {   // notify user that this zip file is invalid
                     string strError = Resources.GlobalStringResources.InvalidZipFile;
                     // try to check for really old version 3.1.2
-                    oldVersionFilename = Path.Combine(supportDir, cSupportInfoNameOld); ;
+                    oldVersionFilename = Path.Combine(supportDir, cSupportInfoNameOld);
                     if (File.Exists(oldVersionFilename))
                     {
                         // show valid errormessage

@@ -65,7 +65,6 @@ namespace SupportHelper
             try
             {
                 string strSubject = Resources.GlobalStringResources.EmailSubject;
-                string strPassword = usedPW;
                 string strSupportMail = supportEmail;
                 if (String.IsNullOrEmpty(strSupportMail))
                 {
@@ -73,12 +72,11 @@ namespace SupportHelper
                 }
                 string strMapiStarterPath = Application.StartupPath;
 
-                const string exeString = cMapiStarter;
                 string newExeString;
-                if (IsEMailClient64Bit == true)
-                    newExeString = exeString + "64.exe";
+                if (IsEMailClient64Bit)
+                    newExeString = cMapiStarter + "64.exe";
                 else
-                    newExeString = exeString + "32.exe";
+                    newExeString = cMapiStarter + "32.exe";
 
                 strMapiStarterPath = Path.Combine(strMapiStarterPath, newExeString);
 
@@ -94,7 +92,7 @@ namespace SupportHelper
                             EscapeArgument(strSupportMail), 
                             EscapeArgument(attachmentFile),
                             EscapeArgument(strSubject),
-                            EscapeArgument(strPassword));
+                            EscapeArgument(usedPW));
 
                         proc.Start();
                         proc.WaitForExit();

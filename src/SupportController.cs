@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using Vector.SupportAssistant;
-using SupportHelper;
 using SupportHelper.Resources;
 
 namespace SupportHelper

@@ -114,7 +114,7 @@ namespace SupportHelper
         return null;
       }
 
-      var newNode = (TreeListNode)null;
+      TreeListNode newNode = null;
         
       // if this supportItem is already in the SupportItemList, the original gets replaced by the new one
       SupportItemPresenter itemPresenter = FindItemPresenterBySupportItem(supportItem,
@@ -252,7 +252,7 @@ namespace SupportHelper
     {
       get
       {
-        var selectedItem = (SupportItemPresenter)null;
+        SupportItemPresenter selectedItem = null;
         var selectedNode = FocusedNode;
 
         // Only a focused leaf counts; a focused group gives null even when it has file children.
@@ -663,7 +663,7 @@ namespace SupportHelper
           // Every child is visited even after a checkable one is found, so each subtree gets
           // updated; the result is a logical OR.
           var childCanCheck = GetSetCanCheckState(childNode);
-          oneChildCanCheck = oneChildCanCheck ? true : childCanCheck;
+          oneChildCanCheck = oneChildCanCheck || childCanCheck;
         }
         if (node.Nodes.Count == 0)
         {

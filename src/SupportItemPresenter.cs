@@ -94,7 +94,7 @@ namespace SupportHelper
         public FileInfo FileInfo { get { return ReportFileItem == null ? null : ReportFileItem.FileInfo; } }
         public ReportFileCategory FileCategory { get; private set; }
         public bool ConsiderPathInZip { get { return ReportFileItem == null ? false : ReportFileItem.ConsiderPathInZip; } }
-        public ReportFileItem  ReportFileItem { get { return ReportTreeItem is ReportFileItem ? ReportTreeItem as ReportFileItem : null; } }
+        public ReportFileItem  ReportFileItem { get { return ReportTreeItem as ReportFileItem; } }
         public ReportTreeItem ReportTreeItem { get; set; }
 
         // methods
