@@ -63,9 +63,9 @@ namespace SupportHelper
                                 {
                                     switch(lng)
                                     {
-                                        case 1:  //Englisch
-                                        case 49: //Deutsch
-                                        case 81: //Japanisch
+                                        case (int)Vector.SupportAssistant.CountryCode.Usa: //Englisch
+                                        case (int)Vector.SupportAssistant.CountryCode.Germany: //Deutsch
+                                        case (int)Vector.SupportAssistant.CountryCode.Japan: //Japanisch
                                             mCountryCode = lng;
                                             break;    
                                     }

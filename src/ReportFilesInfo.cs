@@ -146,7 +146,7 @@ namespace SupportHelper
     internal bool ReadFile(string filePath, out int countryCode, out CategorizedItems items)
     {
       bool readOK = false;
-      countryCode = 1;
+      countryCode = (int)CountryCode.Usa;
       items = new List<CategorizedReportTreeItem>();
       if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
       {
@@ -225,7 +225,7 @@ namespace SupportHelper
         return false;
       }
 
-      countryCode = 1;
+      countryCode = (int)CountryCode.Usa;
       if (reader.MoveToAttribute("language"))
       {
         countryCode = reader.ReadContentAsInt();

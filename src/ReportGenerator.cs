@@ -22,7 +22,7 @@ namespace SupportHelper
         private ReportFilesInfo mReportFilesInfo = null;
         internal event EventHandler SupportTreeItemsAdded;
 
-        private int mCountryCodeOfReport = 1;
+        private int mCountryCodeOfReport = (int)CountryCode.Usa;
 
         private ReportGenerator()
         {

@@ -50,7 +50,7 @@ namespace SupportHelper
         
         protected virtual int ProviderCountryCode
         {
-            get { return 1; }
+            get { return (int)Vector.SupportAssistant.CountryCode.Usa; }
         }
 
         internal virtual string ProductInfo

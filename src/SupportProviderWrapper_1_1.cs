@@ -30,7 +30,7 @@ namespace SupportHelper
         {
             get
             {
-                int providerCountryCode = 1;
+                int providerCountryCode = (int)Vector.SupportAssistant.CountryCode.Usa;
                 try
                 {
                     providerCountryCode = mSupportProvider.CountryCode;

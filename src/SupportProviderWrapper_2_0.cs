@@ -29,7 +29,7 @@ namespace SupportHelper
         {
             get
             {
-                int reportedCountryCode = 1;
+                int reportedCountryCode = (int)Vector.SupportAssistant.CountryCode.Usa;
                 try
                 {
                     reportedCountryCode = mSupportProvider.CountryCode;
